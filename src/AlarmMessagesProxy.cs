@@ -1,5 +1,5 @@
-using Bosch.BIS.AlarmMessageProcessingNet;
-using Bosch.BIS.SystemInterfaceDataObjects;
+using Ixdalin.BIS.AlarmMessageProcessingNet;
+using Ixdalin.BIS.SystemInterfaceDataObjects;
 using System;
 using System.Collections.Generic;
 

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using Bosch.BIS.AlarmMessageProcessingNet;
+using Ixdalin.BIS.AlarmMessageProcessingNet;
 using System.Threading;
-using Bosch.BIS.SystemInterfaceDataObjects;
-using Microsoft.Practices.Unity;
+using Ixdalin.BIS.SystemInterfaceDataObjects;
+using Unity;
 using System.Collections.Concurrent;
 
 namespace BisClientProxyImpl
@@ -106,7 +106,7 @@ namespace BisClientProxyImpl
       {
         // On timeout, default(T) is returned, null for reference types, so callers cannot tell a
         // timeout from a received default value.
-        Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<Bis.Core.IBISLogger>().WriteError("{0} | Timeout ({1} ms) while waiting for AsynchronObject ({2}), type: {3}", 
+        CommonServiceLocator.ServiceLocator.Current.GetInstance<Bis.Core.IBISLogger>().WriteError("{0} | Timeout ({1} ms) while waiting for AsynchronObject ({2}), type: {3}", 
                                                                                                                       RemoteComputer, TimeOut, Description, typeof(T));
 
         // Timeout, return default value

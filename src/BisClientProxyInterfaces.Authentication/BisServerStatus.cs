@@ -1,0 +1,7 @@
+namespace BisClientProxyInterfaces.Authentication
+{
+    public enum BisServerStatus
+    {
+        BIS_CONFIGURATION_CHANGED
+    }
+}

@@ -1,0 +1,9 @@
+namespace BisClientProxyInterfaces.Authentication
+{
+    public enum ConnectionState
+    {
+        CONNECTED,
+        DISCONNECTED,
+        INACTIVE
+    }
+}

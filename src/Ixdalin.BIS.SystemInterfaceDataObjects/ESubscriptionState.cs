@@ -1,0 +1,8 @@
+namespace Ixdalin.BIS.SystemInterfaceDataObjects
+{
+    public enum ESubscriptionState
+    {
+        esNotSubscribed,
+        esAlreadySubscribed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixdalin.BIS.SystemInterfaceDataObjects
+{
+    public class Entity
+    {
+        public EntityIdentifier EntityIdentifier { get; set; }
+
+        public string FullName { get; set; }
+    }
+}

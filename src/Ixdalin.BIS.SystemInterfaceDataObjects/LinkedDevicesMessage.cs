@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Ixdalin.BIS.SystemInterfaceDataObjects
+{
+    public class LinkedDevicesMessage
+    {
+        public List<Detector> Detectors { get; set; }
+    }
+}
