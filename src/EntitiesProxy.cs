@@ -421,6 +421,7 @@ namespace BisClientProxyImpl
 
                     // Store object at the right place
                     _DetectorsObject.GetObject()[detectorindex] = aDetector;
+                    _SubscribedDetectors[aDetector.EntityIdentifier] = qualifiedname;
 
                     if (!isSubscribed)
                         aDetector.SubscriptionState = ESubscriptionState.esNotSubscribed;

@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using BisClientProxyImpl.Stubs;
+using BisClientProxyInterfaces.Authentication;
+using BisClientProxyInterfaces.LogonData;
+using Ixdalin.BIS.SystemInterfaceDataObjects;
+using Xunit;
+
+namespace BisClientProxyImpl.Tests
+{
+    /// <summary>
+    /// Jobs of the client proxy, run on the stand-in of the native client and its server.
+    /// </summary>
+    public class ClientProxyTests
+    {
+        private readonly NativeClientStandIn _StandIn = new NativeClientStandIn();
+
+        private BisClientProxy NewProxy()
+        {
+            _StandIn.Users["operator"] = "secret";
+            return new BisClientProxy("server", new BisClientInterops(_StandIn));
+        }
+
+        [Fact]
+        public void ShutdownUnregistersCallbacksAndDeletesTheClient()
+        {
+            BisClientProxy proxy = NewProxy();
+            Assert.Single(_StandIn.Clients);
+            Assert.True(_StandIn.CallbackCount > 0);
+
+            proxy.Shutdown();
+            Assert.Empty(_StandIn.Clients);
+            Assert.Equal(0, _StandIn.CallbackCount);
+
+            proxy.Shutdown();
+            Assert.Null(proxy.Authentication.SynchronLogon("server", "operator", "secret", 5));
+        }
+
+        [Fact]
+        public void LogonReportsConnectionStateAndLogoffEndsTheConnection()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                var states = new List<ConnectionState>();
+                proxy.Authentication.SubscribeConnectionState(states.Add);
+
+                Assert.NotEqual(ELogonResult.RESULT_SUCCESS, proxy.Authentication.SynchronLogon("server", "operator", "wrong", 5).ELogonResult);
+                Assert.Equal(new[] { ConnectionState.INACTIVE }, states);
+                Assert.Empty(_StandIn.Sessions);
+
+                Assert.Equal(ELogonResult.RESULT_SUCCESS, proxy.Authentication.SynchronLogon("server", "operator", "secret", 5).ELogonResult);
+                Assert.Equal(ConnectionState.CONNECTED, states.Last());
+                Assert.Single(_StandIn.Sessions);
+
+                proxy.Authentication.Logoff();
+                Assert.Empty(_StandIn.Sessions);
+
+                proxy.Authentication.SynchronLogon("server", "operator", "secret", 5);
+                proxy.Authentication.EmergencyLogoff();
+                Assert.Empty(_StandIn.Sessions);
+                Assert.Equal(new[] { ConnectionState.INACTIVE, ConnectionState.CONNECTED, ConnectionState.INACTIVE }, states);
+            }
+        }
+
+        [Fact]
+        public void SubscribedDetectorsReportLineConditionChangesWithQualifiedName()
+        {
+            _StandIn.Detectors.Add(new Detector { FullName = "Site.Door1", EntityIdentifier = new EntityIdentifier { Device = 1, Group = 2, Detector = 3, Sensor = 4 }, OpcCurrentValue = "open" });
+            _StandIn.Detectors.Add(new Detector { FullName = "Site.Door2", EntityIdentifier = new EntityIdentifier { Device = 1, Group = 2, Detector = 4, Sensor = 1 } });
+            _StandIn.Detectors.Add(new Detector { FullName = "Site.Smoke", EntityIdentifier = new EntityIdentifier { Device = 2, Group = 1, Detector = 1, Sensor = 1 } });
+            using (BisClientProxy proxy = NewProxy())
+            {
+                var received = new List<LineConditionChangeNotification>();
+                Detector[] detectors = proxy.Entities.SubscribeDetectorQualifiedNames((notifications, infoCode) => received.AddRange(notifications),
+                                                                                      new[] { "Site.Door2", "Unknown", "Site.Door1" });
+                Assert.Equal(new[] { "Site.Door2", "Site.Door1" }, detectors.Select(d => d.FullName));
+                Assert.All(detectors, d => Assert.Equal(ESubscriptionState.esNotSubscribed, d.SubscriptionState));
+                Assert.Equal(ESubscriptionState.esAlreadySubscribed,
+                             proxy.Entities.SubscribeDetectorQualifiedNames((notifications, infoCode) => received.AddRange(notifications), new[] { "Site.Door1" })
+                                  .Single().SubscriptionState);
+
+                _StandIn.SetLineCondition(5, "Site.Door1", "Site.Smoke");
+
+                LineConditionChangeNotification notification = Assert.Single(received);
+                Assert.Equal(new EntityIdentifier { Device = 1, Group = 2, Detector = 3, Sensor = 4 }, new EntityIdentifier(notification));
+                Assert.Equal(5u, notification.NewLineCondition);
+                Assert.Equal("open", notification.OpcCurrentValue);
+                Assert.Equal("Site.Door1", notification.QualifiedName);
+            }
+        }
+
+        [Fact]
+        public void LogonDataHoldsPermissionAndDivisionsWithTheirColours()
+        {
+            _StandIn.PermissionName = "Operators";
+            _StandIn.PermissionId = "P7";
+            _StandIn.Divisions.Add(new Division { Name = "North", Identifier = "D1", InternalIdentifier = 11, Color = Color.FromArgb(10, 20, 30) });
+            _StandIn.Divisions.Add(new Division { Name = "Common", Identifier = "D0", InternalIdentifier = 1, IsCommonDivision = true, Color = Color.FromArgb(200, 0, 100) });
+            using (BisClientProxy proxy = NewProxy())
+            {
+                LogonData data = proxy.LogonData.ReadLogonData();
+                Assert.Equal("Operators", data.PermissionName);
+                Assert.Equal("P7", data.PermissionId);
+                Assert.Equal(new[] { "North", "Common" }, data.Divisions.Select(d => d.Name));
+                Assert.Equal(new[] { "D1", "D0" }, data.Divisions.Select(d => d.Identifier));
+                Assert.Equal(new[] { 11u, 1u }, data.Divisions.Select(d => d.InternalIdentifier));
+                Assert.Equal(new[] { false, true }, data.Divisions.Select(d => d.IsCommonDivision));
+                Assert.Equal(new[] { Color.FromArgb(10, 20, 30), Color.FromArgb(200, 0, 100) }, data.Divisions.Select(d => d.Color));
+
+                _StandIn.Divisions.Clear();
+                Assert.Empty(proxy.LogonData.ReadLogonData().Divisions);
+            }
+        }
+    }
+}
