@@ -1,6 +1,8 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
 using BisClientProxyImpl.Stubs;
 using BisClientProxyInterfaces.Authentication;
 using BisClientProxyInterfaces.LogonData;
@@ -60,6 +62,102 @@ namespace BisClientProxyImpl.Tests
                 proxy.Authentication.EmergencyLogoff();
                 Assert.Empty(_StandIn.Sessions);
                 Assert.Equal(new[] { ConnectionState.INACTIVE, ConnectionState.CONNECTED, ConnectionState.INACTIVE }, states);
+            }
+        }
+
+        [Fact]
+        public void ReconnectsAfterRefusedLogonAndServerDisconnectUnlessLogoffHandlerIsSet()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                var states = new BlockingCollection<ConnectionState>();
+                ConnectionState state;
+                proxy.Authentication.SubscribeConnectionState(states.Add);
+                proxy.Authentication.AutoReconnectPeriodSeconds = 1;
+
+                proxy.Authentication.SynchronLogon("server", "newcomer", "pw", 5);
+                _StandIn.Users["newcomer"] = "pw";
+                Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.INACTIVE);
+                Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.CONNECTED);
+
+                _StandIn.DisconnectServer();
+                Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.INACTIVE);
+                Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.CONNECTED);
+                Assert.Single(_StandIn.Sessions);
+
+                bool loggedOff = false;
+                proxy.Authentication.LogoffOnBISDisconnected(() => loggedOff = true);
+                _StandIn.DisconnectServer();
+                Assert.True(loggedOff);
+                Assert.False(states.TryTake(out state, 1500));
+                Assert.Empty(_StandIn.Sessions);
+            }
+        }
+
+        [Fact]
+        public void CheckUserAuthenticationOpensNoSession()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                Assert.Equal(ELogonResult.RESULT_SUCCESS, proxy.Authentication.CheckUserAuthentication("server", "operator", "secret", 5).ELogonResult);
+                Assert.NotEqual(ELogonResult.RESULT_SUCCESS, proxy.Authentication.CheckUserAuthentication("server", "operator", "wrong", 5).ELogonResult);
+                Assert.Empty(_StandIn.Sessions);
+            }
+        }
+
+        [Fact]
+        public void ChangePasswordNeedsTheOldPassword()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                Assert.NotEqual(ELogonResult.RESULT_SUCCESS, proxy.Authentication.ChangePassword("server", "operator", "wrong", "other", 5).ELogonResult);
+                Assert.Equal(ELogonResult.RESULT_SUCCESS, proxy.Authentication.ChangePassword("server", "operator", "secret", "renewed", 5).ELogonResult);
+
+                Assert.NotEqual(ELogonResult.RESULT_SUCCESS, proxy.Authentication.SynchronLogon("server", "operator", "secret", 5).ELogonResult);
+                Assert.NotEqual(ELogonResult.RESULT_SUCCESS, proxy.Authentication.SynchronLogon("server", "operator", "other", 5).ELogonResult);
+                Assert.Equal(ELogonResult.RESULT_SUCCESS, proxy.Authentication.SynchronLogon("server", "operator", "renewed", 5).ELogonResult);
+            }
+        }
+
+        [Fact]
+        public void SessionIdIsTheTextBetweenTheBraces()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                proxy.Authentication.SynchronLogon("server", "operator", "secret", 5);
+                string session = _StandIn.Sessions.Values.Single();
+
+                Assert.Equal(session.Substring(1, session.IndexOf('}') - 1), proxy.Authentication.GetLoggedOnUserSessionId());
+            }
+        }
+
+        [Fact]
+        public void AddIpToIISAccessListIsConfirmedWithTheTransactionId()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                var confirmed = new TaskCompletionSource<uint>();
+                proxy.Authentication.OnAddIpToIISAccessListConfirmedHandler = transactionId => confirmed.SetResult(transactionId);
+
+                proxy.Authentication.AddIpToIISAccessListAsync(42, "127.0.0.5");
+
+                Assert.True(confirmed.Task.Wait(5000));
+                Assert.Equal(42u, confirmed.Task.Result);
+                Assert.Equal(new[] { "127.0.0.5" }, _StandIn.IisAccessList);
+            }
+        }
+
+        [Fact]
+        public void ConfigurationChangeReachesTheServerStatusSubscriber()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                var statuses = new List<BisServerStatus>();
+                proxy.Authentication.SubscribeBisServerStatus(statuses.Add);
+
+                _StandIn.ChangeConfiguration();
+
+                Assert.Equal(new[] { BisServerStatus.BIS_CONFIGURATION_CHANGED }, statuses);
             }
         }
 
