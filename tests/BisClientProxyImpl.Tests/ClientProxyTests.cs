@@ -1,8 +1,10 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
+using Bis.Core;
 using BisClientProxyImpl.Stubs;
 using BisClientProxyInterfaces.Authentication;
 using BisClientProxyInterfaces.LogonData;
@@ -79,11 +81,14 @@ namespace BisClientProxyImpl.Tests
                 _StandIn.Users["newcomer"] = "pw";
                 Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.INACTIVE);
                 Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.CONNECTED);
+                // The proxy stores the new state only after its subscriber has returned.
+                Thread.Sleep(200);
 
                 _StandIn.DisconnectServer();
                 Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.INACTIVE);
                 Assert.True(states.TryTake(out state, 5000) && state == ConnectionState.CONNECTED);
                 Assert.Single(_StandIn.Sessions);
+                Thread.Sleep(200);
 
                 bool loggedOff = false;
                 proxy.Authentication.LogoffOnBISDisconnected(() => loggedOff = true);
@@ -136,13 +141,14 @@ namespace BisClientProxyImpl.Tests
         {
             using (BisClientProxy proxy = NewProxy())
             {
-                var confirmed = new TaskCompletionSource<uint>();
-                proxy.Authentication.OnAddIpToIISAccessListConfirmedHandler = transactionId => confirmed.SetResult(transactionId);
+                var confirmed = new BlockingCollection<uint>();
+                uint transaction;
+                proxy.Authentication.OnAddIpToIISAccessListConfirmedHandler = confirmed.Add;
 
                 proxy.Authentication.AddIpToIISAccessListAsync(42, "127.0.0.5");
 
-                Assert.True(confirmed.Task.Wait(5000));
-                Assert.Equal(42u, confirmed.Task.Result);
+                Assert.True(confirmed.TryTake(out transaction, 5000));
+                Assert.Equal(42u, transaction);
                 Assert.Equal(new[] { "127.0.0.5" }, _StandIn.IisAccessList);
             }
         }
@@ -209,6 +215,61 @@ namespace BisClientProxyImpl.Tests
                 _StandIn.Divisions.Clear();
                 Assert.Empty(proxy.LogonData.ReadLogonData().Divisions);
             }
+        }
+
+        [Fact]
+        public void SavedFileIsKeptUnderTheEntityIdAndConfirmed()
+        {
+            using (BisClientProxy proxy = NewProxy())
+            {
+                var confirmed = new BlockingCollection<uint>();
+                uint transaction;
+                proxy.Documents.OnSaveFileConfirmedHandler = confirmed.Add;
+
+                proxy.Documents.SaveFileAsync(7, "plan.bmp", new byte[] { 1, 2, 3 }, 1234);
+
+                Assert.True(confirmed.TryTake(out transaction, 5000));
+                Assert.Equal(7u, transaction);
+                Assert.Equal("plan.bmp", _StandIn.Files[1234].Item1);
+                Assert.Equal(new byte[] { 1, 2, 3 }, _StandIn.Files[1234].Item2);
+            }
+        }
+
+        [Fact]
+        public void TraceReachesTheNativeLogUntilItIsClosed()
+        {
+            string name = Path.Combine(Path.GetTempPath(), "BisClientProxyTrace-" + System.Guid.NewGuid());
+            BisClientInterops.InitDebugging(name);
+            BisLogger.Instance.WriteWarning("{0} | level {1}", "server", 3);
+            AlarmMessagesTracer.Instance.WriteRemoteAMCallback("provider", "consumer", "AM", "Proxy", "Accepted", AlarmMessagesTracer.AddArg(AlarmMessagesTracer.AddArg(null, "Id", 7), "IP", "x"));
+            BisClientInterops.CloseDebugging();
+            BisLogger.Instance.WriteError("after close");
+
+            string[] lines = File.ReadAllLines(name + ".log");
+            File.Delete(name + ".log");
+            Assert.Contains("WARNING | server | level 3", lines);
+            Assert.Contains("AM CALLBACK | provider | consumer | AM | Proxy | Accepted | Id=7, IP=x", lines);
+            Assert.DoesNotContain(lines, line => line.Contains("after close"));
+        }
+
+        [Fact]
+        public void WaitWithoutAnswerTimesOutThroughTheRegisteredLogger()
+        {
+            var errors = new List<string>();
+            BisLogger.Instance.TraceErrorHandler = errors.Add;
+            try
+            {
+                using (NewProxy())
+                {
+                    var waiting = new AsynchronObject<string> { TimeOut = 50, Description = "probe" };
+                    Assert.Null(waiting.WaitForResult());
+                }
+            }
+            finally
+            {
+                BisLogger.Instance.TraceErrorHandler = null;
+            }
+            Assert.Contains(errors, line => line.Contains("Timeout (50 ms)") && line.Contains("probe"));
         }
     }
 }
