@@ -23,7 +23,12 @@ namespace BisClientProxyImpl.Stubs
         /// <summary>
         /// Code returned for refused credentials.
         /// </summary>
-        public const uint LogonRefused = 1;
+        private const uint LogonRefused = 1;
+
+        /// <summary>
+        /// Milliseconds after which an asynchronous request is answered.
+        /// </summary>
+        private const int AnswerDelayMilliseconds = 50;
 
         private const string IndicateDisconnection = "IndicateDisconnection";
         private const string IndicateBisServersDisconnected = "IndicateBisServersDisconnected";
@@ -56,11 +61,6 @@ namespace BisClientProxyImpl.Stubs
         private readonly Dictionary<IntPtr, HashSet<string>> _SubscribedNames = new Dictionary<IntPtr, HashSet<string>>();
 
         #region Model
-
-        /// <summary>
-        /// Milliseconds after which an asynchronous request is answered.
-        /// </summary>
-        public int AnswerDelayMilliseconds { get; set; } = 50;
 
         /// <summary>
         /// Known users and their passwords.
@@ -828,12 +828,11 @@ namespace BisClientProxyImpl.Stubs
         /// <summary>
         /// Answers on another thread after the request has returned, as the native side does.
         /// </summary>
-        private void Later(Action answer)
+        private static void Later(Action answer)
         {
-            int delay = AnswerDelayMilliseconds;
             Task.Run(async () =>
             {
-                await Task.Delay(delay);
+                await Task.Delay(AnswerDelayMilliseconds);
                 answer();
             });
         }
