@@ -151,19 +151,14 @@ namespace BisClientProxyImpl.Stubs
         /// </summary>
         public void DisconnectServer()
         {
-            IntPtr[] clients;
             lock (_Lock)
             {
-                clients = Clients.ToArray();
-                foreach (IntPtr client in clients)
+                foreach (IntPtr client in Clients)
                 {
                     EndSession(client);
                 }
             }
-            foreach (IntPtr client in clients)
-            {
-                Call(client, IndicateBisServersDisconnected);
-            }
+            CallAll(IndicateBisServersDisconnected);
         }
 
         /// <summary>
@@ -175,10 +170,7 @@ namespace BisClientProxyImpl.Stubs
             {
                 OpcSubscriptions.RemoveWhere(subscription => subscription.Item1 == sessionId);
             }
-            foreach (IntPtr client in ClientsSnapshot())
-            {
-                Call(client, IndicateDisconnection, sessionId);
-            }
+            CallAll(IndicateDisconnection, sessionId);
         }
 
         /// <summary>
@@ -186,10 +178,7 @@ namespace BisClientProxyImpl.Stubs
         /// </summary>
         public void ChangeConfiguration()
         {
-            foreach (IntPtr client in ClientsSnapshot())
-            {
-                Call(client, ConfigurationChanged);
-            }
+            CallAll(ConfigurationChanged);
         }
 
         /// <summary>
@@ -686,10 +675,7 @@ namespace BisClientProxyImpl.Stubs
 
         private void NotifyAlarm(uint identifier, EAlarmMessageState oldState, EAlarmMessageState newState, string user, string authorizationGroup)
         {
-            foreach (IntPtr client in ClientsSnapshot())
-            {
-                Call(client, AlarmStateChanged, oldState, newState, new AlarmMessage { Identifier = identifier }, DateTime.Now, user, authorizationGroup);
-            }
+            CallAll(AlarmStateChanged, oldState, newState, new AlarmMessage { Identifier = identifier }, DateTime.Now, user, authorizationGroup);
         }
 
         #endregion
@@ -813,6 +799,17 @@ namespace BisClientProxyImpl.Stubs
             if (funct != IntPtr.Zero)
             {
                 Invoke(funct, args);
+            }
+        }
+
+        /// <summary>
+        /// Calls the callback of that name of every client that registered one.
+        /// </summary>
+        private void CallAll(string name, params object[] args)
+        {
+            foreach (IntPtr client in ClientsSnapshot())
+            {
+                Call(client, name, args);
             }
         }
 
