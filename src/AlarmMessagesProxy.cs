@@ -162,16 +162,17 @@ namespace BisClientProxyImpl
                                                                                                                                                        Bis.Core.AlarmMessagesTracer.AddArg(null, "Id", (int)identifier), 
                                                                                                                                                        "IP addresses", ipAddresses));
 
-      // use an asynchronous invocation here, because the callback will come back to the client!
-      _Interops.APIAcceptAlarmMessageAsync(IntPtr.Zero, identifier, ipAddresses, _handlerAlarmMessageAcceptConfirmedPtr.CallBack);
-      
-      // The identifier is recorded when the request is sent, not on confirmation; a rejected
-      // accept removes it again in OnAlarmMessageAcceptConfirmed. Duplicates can be added if the
-      // same identifier is accepted twice.
+      // The identifier is recorded before the request is sent, not on confirmation, so a refusal
+      // that comes back at once finds it; a rejected accept removes it again in
+      // OnAlarmMessageAcceptConfirmed. Duplicates can be added if the same identifier is
+      // accepted twice.
       lock (_acceptedAlarmMessages)
       {
         _acceptedAlarmMessages.Add(identifier);
       }
+
+      // use an asynchronous invocation here, because the callback will come back to the client!
+      _Interops.APIAcceptAlarmMessageAsync(IntPtr.Zero, identifier, ipAddresses, _handlerAlarmMessageAcceptConfirmedPtr.CallBack);
     }
 
     /// <summary>

@@ -527,7 +527,7 @@ namespace BisClientProxyImpl
             public virtual void APISaveFileAsync(IntPtr IpcClients, string fileName, byte[] fileContent, uint identifier, uint transactionId, IntPtr callbackFileSaved)
             {
                 //copy the file content
-                IntPtr UnMgErr = Marshal.AllocHGlobal((Marshal.SizeOf(fileContent[0]) * fileContent.Length));
+                IntPtr UnMgErr = Marshal.AllocHGlobal((Marshal.SizeOf(typeof(byte)) * fileContent.Length));
                 
                 // The try/finally releases the unmanaged buffer even when the copy or the native
                 // call throws. Any code added between the allocation and the try would leak the

@@ -222,8 +222,8 @@ namespace BisClientProxyImpl
         }
         private void DoDispose()
         {
-            // Serialises Dispose, Shutdown and the finalizer. The _Disposed check makes every call
-            // after the first do nothing.
+            // Serialises Dispose, Shutdown, the finalizer and the reconnect tick. The _Disposed
+            // check makes every call after the first do nothing.
             lock (this)
             {
                 if (!_Disposed)
@@ -394,39 +394,43 @@ namespace BisClientProxyImpl
         /// </summary>
         private void AutoReconnect_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Runs on a timer thread, so disposal may already have happened.
-            if (!_Disposed)
+            // Runs on a timer thread. DoDispose takes the same lock, so a tick runs either wholly
+            // before the teardown or after it, when _Disposed is set.
+            lock (this)
             {
-                // Stopped first so that a slow connect attempt cannot overlap with the next tick.
-                _AutoReconnectTimer.Stop();
-                // Reconnects only from INACTIVE. If a manual logon has already reached CONNECTED,
-                // the tick does nothing.
-                if (_AutoReconnectState == ConnectionState.INACTIVE)
+                if (!_Disposed)
                 {
-                    // Logging of attempts is turned off after a failure and back on after a
-                    // success, so a long outage logs only the first retry. The same flag also
-                    // silences the opening log lines of the logon, check and change-password
-                    // calls.
-                    if (_IsLoggingOpenCloseEnabled)
+                    // Stopped first so that a slow connect attempt cannot overlap with the next tick.
+                    _AutoReconnectTimer.Stop();
+                    // Reconnects only from INACTIVE. If a manual logon has already reached CONNECTED,
+                    // the tick does nothing.
+                    if (_AutoReconnectState == ConnectionState.INACTIVE)
                     {
-                        BisLogger.Instance.WriteNormal("{0} | Attempting reconnect (user '{1}', timeout: {2} seconds)...", _RemoteComputer, _Username, _TimeoutSeconds);
-                    }
+                        // Logging of attempts is turned off after a failure and back on after a
+                        // success, so a long outage logs only the first retry. The same flag also
+                        // silences the opening log lines of the logon, check and change-password
+                        // calls.
+                        if (_IsLoggingOpenCloseEnabled)
+                        {
+                            BisLogger.Instance.WriteNormal("{0} | Attempting reconnect (user '{1}', timeout: {2} seconds)...", _RemoteComputer, _Username, _TimeoutSeconds);
+                        }
 
-                    // Reuses the arguments stored by the last SynchronLogon. The timeout goes in
-                    // milliseconds, e.g. 10 seconds becomes 10000.
-                    UInt32 HResult = _Interops.APIConnectIpcClients(_Computer, _Username, _Password, _TimeoutSeconds * 1000, _ClientnProxyIP);
-                    if (HResult == 0)
-                    {
-                        _IsLoggingOpenCloseEnabled = true;
-                        UpdateConnectionState(ConnectionState.CONNECTED);
-                    }
-                    else
-                    {
-                        _IsLoggingOpenCloseEnabled = false;
-                        // The state is already INACTIVE here, so UpdateConnectionState does not
-                        // notify subscribers again on each failed retry.
-                        _AutoReconnectTimer.Start();
-                        UpdateConnectionState(ConnectionState.INACTIVE);
+                        // Reuses the arguments stored by the last SynchronLogon. The timeout goes in
+                        // milliseconds, e.g. 10 seconds becomes 10000.
+                        UInt32 HResult = _Interops.APIConnectIpcClients(_Computer, _Username, _Password, _TimeoutSeconds * 1000, _ClientnProxyIP);
+                        if (HResult == 0)
+                        {
+                            _IsLoggingOpenCloseEnabled = true;
+                            UpdateConnectionState(ConnectionState.CONNECTED);
+                        }
+                        else
+                        {
+                            _IsLoggingOpenCloseEnabled = false;
+                            // The state is already INACTIVE here, so UpdateConnectionState does not
+                            // notify subscribers again on each failed retry.
+                            _AutoReconnectTimer.Start();
+                            UpdateConnectionState(ConnectionState.INACTIVE);
+                        }
                     }
                 }
             }
@@ -547,11 +551,17 @@ namespace BisClientProxyImpl
                     BisLogger.Instance.WriteNormal("{0} | CheckUserAuthentication (user '{1}', timeout: {2} seconds)...", computer, username, timeoutSeconds);
                 }
 
-                // This also stops any pending reconnect, and nothing in this method starts it
-                // again. Credentials and connection state are left unchanged.
+                // A pending reconnect is paused during the check and resumed after it.
+                // Credentials and connection state are left unchanged.
+                bool isReconnecting = _AutoReconnectTimer.Enabled;
                 _AutoReconnectTimer.Stop();
 
               authenticationResult.ELogonResult = (ELogonResult)_Interops.APICheckUserAuthentication(computer, username, password, timeoutSeconds * 1000, clientProxyIP);
+
+                if (isReconnecting)
+                {
+                    _AutoReconnectTimer.Start();
+                }
 
             
 
@@ -593,11 +603,16 @@ namespace BisClientProxyImpl
                     BisLogger.Instance.WriteNormal("{0} | ChangePassword (user '{1}', timeout: {2} seconds)...", computer, username, timeoutSeconds);
                 }
 
-                // As in CheckUserAuthentication, any pending reconnect is stopped and not
-                // restarted.
+                // As in CheckUserAuthentication, any pending reconnect is paused and resumed.
+                bool isReconnecting = _AutoReconnectTimer.Enabled;
                 _AutoReconnectTimer.Stop();
 
                 authenticationResult.ELogonResult = (ELogonResult)_Interops.APIChangePassword(computer, username, oldPassword, newPassword, timeoutSeconds * 1000, clientProxyIP);
+
+                if (isReconnecting)
+                {
+                    _AutoReconnectTimer.Start();
+                }
 
 
 
@@ -641,10 +656,12 @@ namespace BisClientProxyImpl
             {
                 // Disable the auto-reconnect feature
                 _AutoReconnectPeriodSeconds = 0;
-                // DoDispose sets the timer to null before it calls Logoff.
+                // DoDispose sets the timer to null before it calls Logoff. The handler is detached
+                // as the setter does, so a later failed logon starts no reconnect.
                 if (_AutoReconnectTimer != null)
                 {
                     _AutoReconnectTimer.Stop();
+                    _AutoReconnectTimer.Elapsed -= AutoReconnect_Elapsed;
                 }
 
                 _Interops.APIDisconnectIpcClients();
@@ -728,10 +745,11 @@ namespace BisClientProxyImpl
             {
                 if (!_Disposed)
                 {
-                    // Forward event to registered delegates.
-                    if (OnAddIpToIISAccessListConfirmedHandler != null)
+                    // Forward event to registered delegates. Read once, since DoDispose may clear it.
+                    OnAddIpToIISAccessListConfirmed handler = OnAddIpToIISAccessListConfirmedHandler;
+                    if (handler != null)
                     {
-                        OnAddIpToIISAccessListConfirmedHandler(transactionId);
+                        handler(transactionId);
                     }
                 }
             }

@@ -13,7 +13,8 @@ namespace BisClientProxyImpl
         {
             if (_Instance == null)
             {
-                _Instance = new BisClientProxyFactoryInternal();
+                // Only the first of two concurrent first calls stores its factory.
+                System.Threading.Interlocked.CompareExchange(ref _Instance, new BisClientProxyFactoryInternal(), null);
             }
             return _Instance;
         }

@@ -49,8 +49,9 @@ namespace BisClientProxyImpl
 
         ~CallBackDelegate()
         {
-            // The finalizer only frees the handle. It does not tell the API to stop calling back.
-            Dispose(false);
+            // As Dispose does, the finalizer tells the API to stop calling back before it frees the
+            // handle.
+            Dispose();
         }
         private void Dispose(bool disposing)
         {

@@ -89,10 +89,11 @@ namespace BisClientProxyImpl
         /// <param name="transactionId">Transaction ID.</param>
         private void OnFileSaved(uint transactionId)
         {
-            // Forward event to registered delegates.
-            if (OnSaveFileConfirmedHandler != null)
+            // Forward event to registered delegates. Read once, since DoDispose may clear it.
+            OnSaveFileConfirmed handler = OnSaveFileConfirmedHandler;
+            if (handler != null)
             {
-                OnSaveFileConfirmedHandler(transactionId);
+                handler(transactionId);
             }
         }
     }

@@ -325,9 +325,9 @@ namespace BisClientProxyImpl
         {
             LocationDetails[] result = null;
 
-            _locationDetailsObject.SetObject(null);
             lock (_locationDetailsObject)
             {
+                _locationDetailsObject.SetObject(null);
                 if (_Interops.APIGetLocationDetailsMessage(divisions, authorization))
                 {
                     result = _locationDetailsObject.WaitForResult();
@@ -357,13 +357,13 @@ namespace BisClientProxyImpl
         {
             Detector[] result = null;
 
-            // Note that _DetectorsObject is locked before calling APISubscribeDetectorQualifiedNames
-            // because this API sets the object to null at start
-            _DetectorsObject.SetObject(null);
-
+            // Note that _DetectorsObject is locked before it is set to null and
+            // APISubscribeDetectorQualifiedNames is called, so a second caller cannot clear it
+            // while this one receives its detectors
             _NotificationsHandler = notificationsHandler;
             lock (_DetectorsObject)
             {
+                _DetectorsObject.SetObject(null);
                 if (_Interops.APISubscribeDetectorQualifiedNames(displaynames))
                 {
                     result = _DetectorsObject.WaitForResult();
@@ -448,9 +448,9 @@ namespace BisClientProxyImpl
         {
             Detector[] result = null;
 
-            _detectorsByLinksObject.SetObject(null);
             lock (_detectorsByLinksObject)
             {
+                _detectorsByLinksObject.SetObject(null);
                 if (_Interops.APIGetLinkedDevicesMessage(links, authorization))
                 {
                     result = _detectorsByLinksObject.WaitForResult();
@@ -478,9 +478,9 @@ namespace BisClientProxyImpl
         public Detector[] GetDetectorsByAddresses(string[] addresses)
         {
             Detector[] result = null;
-            _AddressesDetectorsObject.SetObject(null);
             lock (_AddressesDetectorsObject)
             {
+                _AddressesDetectorsObject.SetObject(null);
                 if (_Interops.APIGetAddressesDetectors(addresses))
                 {
                     result = _AddressesDetectorsObject.WaitForResult();
@@ -561,10 +561,9 @@ namespace BisClientProxyImpl
         {
             string result = null;
 
-            _detectorTypesObject.SetObject(null);
-
             lock (_detectorTypesObject)
             {
+                _detectorTypesObject.SetObject(null);
                 if (_Interops.APIGetDetectorTypes())
                 {
                     result = _detectorTypesObject.WaitForResult();
@@ -597,10 +596,9 @@ namespace BisClientProxyImpl
         {
             string result = null;
 
-            _StateListObject.SetObject(null);
-
             lock (_StateListObject)
             {
+                _StateListObject.SetObject(null);
                 if (_Interops.APIGetStateList())
                 {
                     result = _StateListObject.WaitForResult();
@@ -633,10 +631,9 @@ namespace BisClientProxyImpl
         {
             string result = null;
 
-            _StatesObject.SetObject(null);
-
             lock (_StatesObject)
             {
+                _StatesObject.SetObject(null);
                 if (_Interops.APIGetStates())
                 {
                     result = _StatesObject.WaitForResult();
@@ -837,6 +834,9 @@ namespace BisClientProxyImpl
             // it prevents a situation when at the end of the while
             // loop, we execute .Remove() and then smaller the input list
             // for .All()
+            // _OpcCurrentValuesLock comes first, in the order ReadOpcCurrentValue takes both
+            // locks, and it guards the session list that expiredUnsubscribe walks
+            lock (_OpcCurrentValuesLock)
             lock (_SubscribedopcCurrentValuesAddresses)
             {
                 _SubscribedopcCurrentValuesAddresses
@@ -1054,9 +1054,9 @@ namespace BisClientProxyImpl
         {
             string result = null;
 
-            _CommandsObject.SetObject(null);
             lock (_CommandsObject)
             {
+                _CommandsObject.SetObject(null);
                 uint[] addresses = GetAddressIdsParts(addressIds);
 
                 if (_Interops.APIGetCommandsXMLForDetectors(addresses))

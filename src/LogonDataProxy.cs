@@ -98,13 +98,13 @@ namespace BisClientProxyImpl
         public LogonData ReadLogonData()
         {
             LogonData result = null;
-            // The previous result is cleared before the native request so OnUserData builds a
-            // fresh object instead of keeping the last one.
-            _LogonDataObject.SetObject(null);
             // Locking the shared object keeps one read at a time; the callbacks write into the
             // same object, so overlapping reads would mix their divisions.
             lock (_LogonDataObject)
             {
+                // The previous result is cleared before the native request so OnUserData builds a
+                // fresh object instead of keeping the last one.
+                _LogonDataObject.SetObject(null);
                 if (_Interops.APIReadLogonData())
                 {
                     // Blocks until OnObjectReady is raised by the last division, or at once by

@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Bis.Core;
 using BisClientProxyImpl.Stubs;
 using BisClientProxyInterfaces.Authentication;
@@ -18,7 +21,7 @@ namespace BisClientProxyImpl.Tests
     /// </summary>
     public class ClientProxyTests
     {
-        private readonly NativeClientStandIn _StandIn = new NativeClientStandIn();
+        private readonly SteppedStandIn _StandIn = new SteppedStandIn();
 
         private BisClientProxy NewProxy()
         {
@@ -39,6 +42,32 @@ namespace BisClientProxyImpl.Tests
 
             proxy.Shutdown();
             Assert.Null(proxy.Authentication.SynchronLogon("server", "operator", "secret", 5));
+
+            // A shutdown during a reconnect waits for it, so no session outlives the client.
+            BisClientProxy reconnecting = NewProxy();
+            reconnecting.Authentication.AutoReconnectPeriodSeconds = 1;
+            reconnecting.Authentication.SynchronLogon("server", "newcomer", "pw", 5);
+            _StandIn.Users["newcomer"] = "pw";
+            var shutdown = new Task(reconnecting.Shutdown);
+            _StandIn.Step = () => { shutdown.Start(); shutdown.Wait(1000); };
+            Assert.True(shutdown.Wait(10000));
+            Thread.Sleep(200);
+            Assert.Empty(_StandIn.Sessions);
+            Assert.Empty(_StandIn.Clients);
+
+            // A callback dropped without Dispose is unregistered when it is finalized.
+            var interops = new BisClientInterops(_StandIn);
+            interops.APICreateIpcClients("server");
+            DropCallBack(interops);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(0, _StandIn.CallbackCount);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void DropCallBack(BisClientInterops interops)
+        {
+            new CallBackDelegate(new Action(() => { }), interops.APISetOnIndicateBisConfigurationChangedCallback);
         }
 
         [Fact]
@@ -107,6 +136,13 @@ namespace BisClientProxyImpl.Tests
                 Assert.Equal(ELogonResult.RESULT_SUCCESS, proxy.Authentication.CheckUserAuthentication("server", "operator", "secret", 5).ELogonResult);
                 Assert.NotEqual(ELogonResult.RESULT_SUCCESS, proxy.Authentication.CheckUserAuthentication("server", "operator", "wrong", 5).ELogonResult);
                 Assert.Empty(_StandIn.Sessions);
+
+                // A check while the proxy retries its logon leaves the retries going.
+                proxy.Authentication.AutoReconnectPeriodSeconds = 1;
+                proxy.Authentication.SynchronLogon("server", "newcomer", "pw", 5);
+                proxy.Authentication.CheckUserAuthentication("server", "operator", "secret", 5);
+                _StandIn.Users["newcomer"] = "pw";
+                Assert.True(SpinWait.SpinUntil(() => _StandIn.Sessions.Count == 1, 5000));
             }
         }
 
@@ -191,6 +227,12 @@ namespace BisClientProxyImpl.Tests
                 Assert.Equal(5u, notification.NewLineCondition);
                 Assert.Equal("open", notification.OpcCurrentValue);
                 Assert.Equal("Site.Door1", notification.QualifiedName);
+
+                // A second subscription waits until the first has received its detectors.
+                var second = new Task<Detector[]>(() => proxy.Entities.SubscribeDetectorQualifiedNames((notifications, infoCode) => { }, new[] { "Site.Smoke" }));
+                _StandIn.Step = () => { second.Start(); Thread.Sleep(200); };
+                Assert.Equal("Site.Door2", proxy.Entities.SubscribeDetectorQualifiedNames((notifications, infoCode) => { }, new[] { "Site.Door2" }).Single().FullName);
+                Assert.Equal("Site.Smoke", second.Result.Single().FullName);
             }
         }
 
@@ -211,6 +253,12 @@ namespace BisClientProxyImpl.Tests
                 Assert.Equal(new[] { 11u, 1u }, data.Divisions.Select(d => d.InternalIdentifier));
                 Assert.Equal(new[] { false, true }, data.Divisions.Select(d => d.IsCommonDivision));
                 Assert.Equal(new[] { Color.FromArgb(10, 20, 30), Color.FromArgb(200, 0, 100) }, data.Divisions.Select(d => d.Color));
+
+                // A second read waits until the first has its data.
+                var second = new Task<LogonData>(proxy.LogonData.ReadLogonData);
+                _StandIn.Step = () => { second.Start(); Thread.Sleep(200); };
+                Assert.Equal(2, proxy.LogonData.ReadLogonData().Divisions.Length);
+                Assert.Equal(2, second.Result.Divisions.Length);
 
                 _StandIn.Divisions.Clear();
                 Assert.Empty(proxy.LogonData.ReadLogonData().Divisions);

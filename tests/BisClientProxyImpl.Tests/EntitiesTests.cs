@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using BisClientProxyImpl.Stubs;
 using BisClientProxyInterfaces;
@@ -144,6 +145,21 @@ namespace BisClientProxyImpl.Tests
                 }
                 Assert.Empty(_StandIn.OpcSubscriptions);
                 Assert.False(proxy.Entities.UnsubscribeOpcCurrentValues("S1", "Site.Door"));
+
+                // Reads of an unknown address go on while the expiry unsubscribes many sessions.
+                for (int i = 0; i < 1000; i++)
+                {
+                    proxy.Entities.SubscribeOpcCurrentValues("S" + i, "Site.Door");
+                }
+                Task reading = Task.Run(() =>
+                {
+                    for (watch.Restart(); watch.ElapsedMilliseconds < 1000; )
+                    {
+                        Assert.Throws<Exception>(() => proxy.Entities.ReadOpcCurrentValue("R", "Unknown"));
+                    }
+                });
+                Assert.True(reading.Wait(10000));
+                Assert.True(SpinWait.SpinUntil(() => _StandIn.OpcSubscriptions.Count == 0, 5000));
             }
         }
 
