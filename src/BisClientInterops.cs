@@ -99,7 +99,7 @@ namespace BisClientProxyImpl
             public static extern void SetOnDeviceCallBack(System.IntPtr instance, System.IntPtr funct);
 
             [global::System.Runtime.InteropServices.DllImportAttribute(@"BisClientProxyNative.dll", EntryPoint = @"RequestAddressId")]
-            public static extern bool RequestAddressId(System.IntPtr instance, [global::System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.LPWStr)] string adressFullName);
+            public static extern bool RequestAddressId(System.IntPtr instance, [global::System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.LPWStr)] string addressFullName);
 
             [global::System.Runtime.InteropServices.DllImportAttribute(@"BisClientProxyNative.dll", EntryPoint = @"SetOnIndicateDisconnection")]
             public static extern void SetOnIndicateDisconnection(System.IntPtr instance, System.IntPtr funct);
@@ -201,13 +201,13 @@ namespace BisClientProxyImpl
             public static extern void SetOnLocationDetailsCallBack(global::System.IntPtr instance, System.IntPtr funct);
             
             [global::System.Runtime.InteropServices.DllImportAttribute(@"BisClientProxyNative.dll", EntryPoint = @"RequestLocationTree")]
-            public static extern bool RequestLocationTree(global::System.IntPtr singleton, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr)] string[] divsions, int nbDivsions, [global::System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.LPWStr)] string authorization); 
+            public static extern bool RequestLocationTree(global::System.IntPtr singleton, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr)] string[] divisions, int nbDivisions, [global::System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.LPWStr)] string authorization); 
             
             [global::System.Runtime.InteropServices.DllImportAttribute(@"BisClientProxyNative.dll", EntryPoint = @"SetOnLinkedDevicesCallBack")]
             public static extern void SetOnLinkedDevicesCallBack(global::System.IntPtr instance, System.IntPtr funct);
             
             [global::System.Runtime.InteropServices.DllImportAttribute(@"BisClientProxyNative.dll", EntryPoint = @"RequestDevicesForLinks")]
-            public static extern bool RequestDevicesForLinks(global::System.IntPtr singleton, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr)] string[] links, int nbDivsions, [global::System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.LPWStr)] string authorization); 
+            public static extern bool RequestDevicesForLinks(global::System.IntPtr singleton, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr)] string[] links, int nbLinks, [global::System.Runtime.InteropServices.MarshalAsAttribute(UnmanagedType.LPWStr)] string authorization); 
             
             [global::System.Runtime.InteropServices.DllImportAttribute(@"BisClientProxyNative.dll", EntryPoint = @"SetOnNbAddressesDetectorsCallBack")]
             public static extern void SetOnNbAddressesDetectorsCallBack(global::System.IntPtr instance, System.IntPtr funct);
@@ -377,9 +377,9 @@ namespace BisClientProxyImpl
                 SetOnDeviceCallBack(instance, funct);
             }
 
-            public virtual bool APIRequestAddressId(IntPtr instance, string adressFullName)
+            public virtual bool APIRequestAddressId(IntPtr instance, string addressFullName)
             {
-                return RequestAddressId(instance, adressFullName);
+                return RequestAddressId(instance, addressFullName);
             }
 
             public virtual void APISetOnIndicateDisconnection(System.IntPtr instance, System.IntPtr funct)
@@ -527,7 +527,7 @@ namespace BisClientProxyImpl
             public virtual void APISaveFileAsync(IntPtr IpcClients, string fileName, byte[] fileContent, uint identifier, uint transactionId, IntPtr callbackFileSaved)
             {
                 //copy the file content
-                IntPtr UnMgErr = Marshal.AllocHGlobal((Marshal.SizeOf(typeof(byte)) * fileContent.Length));
+                IntPtr unmanagedFileContent = Marshal.AllocHGlobal((Marshal.SizeOf(typeof(byte)) * fileContent.Length));
                 
                 // The try/finally releases the unmanaged buffer even when the copy or the native
                 // call throws. Any code added between the allocation and the try would leak the
@@ -537,15 +537,15 @@ namespace BisClientProxyImpl
                     // The native side gets a pointer into unmanaged memory, not the managed array,
                     // so the bytes must be copied before the call. The length passed next is the
                     // byte count the native side reads from that pointer.
-                    Marshal.Copy(fileContent,0,UnMgErr,fileContent.Length);
+                    Marshal.Copy(fileContent,0,unmanagedFileContent,fileContent.Length);
                     // The length is cast from int to uint; an array length is never negative, so
                     // the value is kept as is.
-                    SaveFileAsync(IpcClients, fileName, UnMgErr, (uint)fileContent.Length, identifier, transactionId, callbackFileSaved);
+                    SaveFileAsync(IpcClients, fileName, unmanagedFileContent, (uint)fileContent.Length, identifier, transactionId, callbackFileSaved);
                 }
                 finally
                 {
                     // Free the unmanaged memory.
-                    Marshal.FreeHGlobal(UnMgErr);
+                    Marshal.FreeHGlobal(unmanagedFileContent);
                 }
             }
 
@@ -558,12 +558,12 @@ namespace BisClientProxyImpl
                 SetOnLocationDetailsCallBack(instance, funct);
             }
 
-            public virtual bool APIGetLocationDetailsMessage(System.IntPtr singleton, string[] divsions, string authorization)
+            public virtual bool APIGetLocationDetailsMessage(System.IntPtr singleton, string[] divisions, string authorization)
             {
                 // The division names are marshalled as an array of wide-string pointers, and their
                 // count is taken from the array length. A null array throws before the native
                 // call.
-                return RequestLocationTree(singleton, divsions, divsions.Length, authorization); 
+                return RequestLocationTree(singleton, divisions, divisions.Length, authorization); 
             }
 
             
@@ -1270,16 +1270,16 @@ namespace BisClientProxyImpl
         /// <summary>
         /// Gets the location details message.
         /// </summary>
-        /// <param name="divsions">The divsions.</param>
+        /// <param name="divisions">The divisions.</param>
         /// <param name="authorization">The authorization.</param>
         /// <returns></returns>
-        public virtual bool APIGetLocationDetailsMessage(string[] divsions, string authorization)
+        public virtual bool APIGetLocationDetailsMessage(string[] divisions, string authorization)
         {
             if (_ipcClients == IntPtr.Zero)
             {
                 return false;
             }
-            return _interops.APIGetLocationDetailsMessage(_ipcClients, divsions, authorization); 
+            return _interops.APIGetLocationDetailsMessage(_ipcClients, divisions, authorization); 
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace BisClientProxyImpl
 
         void APISetOnLocationDetailsCallBack(System.IntPtr funct);
 
-        bool APIGetLocationDetailsMessage(string[] divsions, string authorization);
+        bool APIGetLocationDetailsMessage(string[] divisions, string authorization);
 
         void APISetOnLinkedDevicesCallBack(System.IntPtr funct);
 

@@ -447,9 +447,9 @@ namespace BisClientProxyImpl.Stubs
             return true;
         }
 
-        public override bool APIGetLocationDetailsMessage(IntPtr singleton, string[] divsions, string authorization)
+        public override bool APIGetLocationDetailsMessage(IntPtr singleton, string[] divisions, string authorization)
         {
-            var message = new LocationDetailsMessage { LocationDetailsList = Locations.Where(l => divsions.Contains(l.Division)).ToList() };
+            var message = new LocationDetailsMessage { LocationDetailsList = Locations.Where(l => divisions.Contains(l.Division)).ToList() };
             Call(singleton, LocationDetailsCallBack, message);
             return true;
         }
