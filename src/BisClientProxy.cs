@@ -62,7 +62,7 @@ namespace BisClientProxyImpl
         private string _Computer = null;
         private string _Username = null;
         private string _Password = null;
-        private string _ClientnProxyIP = null;
+        private string _ClientProxyIP = null;
         private int _TimeoutSeconds = 0;
         #endregion
 
@@ -75,14 +75,14 @@ namespace BisClientProxyImpl
 
         #region OnIndicateDisconnection/OnIndicateBisServersDisconnected
         // Callbacks to be used when the BISServer indicates OnDisconnect/OnDisconnect on RMIProviderManager
-        private delegate void OnOnIndicateDisconnectionDelegate([MarshalAs(UnmanagedType.LPWStr)] string DisconnectedSessionId);
+        private delegate void OnIndicateDisconnectionDelegate([MarshalAs(UnmanagedType.LPWStr)] string DisconnectedSessionId);
 
-        private delegate void OnOnIndicateBisServersDisconnectedDelegate();
+        private delegate void OnIndicateBisServersDisconnectedDelegate();
 
         private CallBackDelegate OnIndicateDisconnectionptr;
         private CallBackDelegate OnIndicateBisServersDisconnectedptr;
 
-        private delegate void OnOnIndicateBisConfigurationChangedDelegate();
+        private delegate void OnIndicateBisConfigurationChangedDelegate();
 
         private CallBackDelegate OnIndicateBisConfigurationChangedptr;
 
@@ -113,9 +113,9 @@ namespace BisClientProxyImpl
             _handlerIpAddedToIISAccessListPtr = new CallBackDelegate(new OnIpAddedToIISAccessListInteropDelegate(OnIpAddedToIISAccessList));
             // The two-argument CallBackDelegate passes the function pointer to the API at once.
             // Disposing it passes IntPtr.Zero so the API stops calling it.
-            OnIndicateDisconnectionptr = new CallBackDelegate(new OnOnIndicateDisconnectionDelegate(OnIndicateDisconnection), _Interops.APISetOnIndicateDisconnection );
-            OnIndicateBisServersDisconnectedptr = new CallBackDelegate(new OnOnIndicateBisServersDisconnectedDelegate(OnIndicateBisServersDisconnected), _Interops.APISetOnIndicateBisServersDisconnected);
-            OnIndicateBisConfigurationChangedptr = new CallBackDelegate(new OnOnIndicateBisConfigurationChangedDelegate(OnOnIndicateBisConfigurationChanged), _Interops.APISetOnIndicateBisConfigurationChangedCallback);
+            OnIndicateDisconnectionptr = new CallBackDelegate(new OnIndicateDisconnectionDelegate(OnIndicateDisconnection), _Interops.APISetOnIndicateDisconnection );
+            OnIndicateBisServersDisconnectedptr = new CallBackDelegate(new OnIndicateBisServersDisconnectedDelegate(OnIndicateBisServersDisconnected), _Interops.APISetOnIndicateBisServersDisconnected);
+            OnIndicateBisConfigurationChangedptr = new CallBackDelegate(new OnIndicateBisConfigurationChangedDelegate(OnIndicateBisConfigurationChanged), _Interops.APISetOnIndicateBisConfigurationChangedCallback);
 
         }
 
@@ -138,9 +138,9 @@ namespace BisClientProxyImpl
             _EntitiesProxy = new EntitiesProxy(_RemoteComputer, interops, expiryDuration);
             _DocumentsProxy = new DocumentsProxy(_RemoteComputer, interops);
             _handlerIpAddedToIISAccessListPtr = new CallBackDelegate(new OnIpAddedToIISAccessListInteropDelegate(OnIpAddedToIISAccessList));
-            OnIndicateDisconnectionptr = new CallBackDelegate(new OnOnIndicateDisconnectionDelegate(OnIndicateDisconnection), _Interops.APISetOnIndicateDisconnection);
-            OnIndicateBisServersDisconnectedptr = new CallBackDelegate(new OnOnIndicateBisServersDisconnectedDelegate(OnIndicateBisServersDisconnected), _Interops.APISetOnIndicateBisServersDisconnected);
-            OnIndicateBisConfigurationChangedptr = new CallBackDelegate(new OnOnIndicateBisConfigurationChangedDelegate(OnOnIndicateBisConfigurationChanged), _Interops.APISetOnIndicateBisConfigurationChangedCallback);
+            OnIndicateDisconnectionptr = new CallBackDelegate(new OnIndicateDisconnectionDelegate(OnIndicateDisconnection), _Interops.APISetOnIndicateDisconnection);
+            OnIndicateBisServersDisconnectedptr = new CallBackDelegate(new OnIndicateBisServersDisconnectedDelegate(OnIndicateBisServersDisconnected), _Interops.APISetOnIndicateBisServersDisconnected);
+            OnIndicateBisConfigurationChangedptr = new CallBackDelegate(new OnIndicateBisConfigurationChangedDelegate(OnIndicateBisConfigurationChanged), _Interops.APISetOnIndicateBisConfigurationChangedCallback);
 
         }
 
@@ -417,8 +417,8 @@ namespace BisClientProxyImpl
 
                         // Reuses the arguments stored by the last SynchronLogon. The timeout goes in
                         // milliseconds, e.g. 10 seconds becomes 10000.
-                        UInt32 HResult = _Interops.APIConnectIpcClients(_Computer, _Username, _Password, _TimeoutSeconds * 1000, _ClientnProxyIP);
-                        if (HResult == 0)
+                        ELogonResult logonResult = (ELogonResult)_Interops.APIConnectIpcClients(_Computer, _Username, _Password, _TimeoutSeconds * 1000, _ClientProxyIP);
+                        if (logonResult == ELogonResult.RESULT_SUCCESS)
                         {
                             _IsLoggingOpenCloseEnabled = true;
                             UpdateConnectionState(ConnectionState.CONNECTED);
@@ -479,7 +479,7 @@ namespace BisClientProxyImpl
                 _Username = username;
                 _Password = password;
                 _TimeoutSeconds = timeoutSeconds;
-                _ClientnProxyIP = clientproxyIP;
+                _ClientProxyIP = clientproxyIP;
 
 
                 authenticationResult = new AuthenticationResult();
@@ -493,7 +493,7 @@ namespace BisClientProxyImpl
                 // Stopped so that a pending reconnect tick cannot race this logon.
                 _AutoReconnectTimer.Stop();
 
-                authenticationResult.ELogonResult = (ELogonResult)_Interops.APIConnectIpcClients(computer, username, password, timeoutSeconds * 1000, _ClientnProxyIP); ;
+                authenticationResult.ELogonResult = (ELogonResult)_Interops.APIConnectIpcClients(computer, username, password, timeoutSeconds * 1000, _ClientProxyIP);
 
                 authenticationResult.AuthorizationIdentifier = string.Empty;
                 if (authenticationResult.ELogonResult == ELogonResult.RESULT_SUCCESS)
@@ -774,7 +774,7 @@ namespace BisClientProxyImpl
         /// <summary>
         /// Called when the bis configuration has changed.
         /// </summary>
-        public void OnOnIndicateBisConfigurationChanged()
+        public void OnIndicateBisConfigurationChanged()
         {
             // A configuration change reaches the status subscriber as BIS_CONFIGURATION_CHANGED.
             // No _Disposed check is made here.
