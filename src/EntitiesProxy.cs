@@ -16,7 +16,7 @@ namespace BisClientProxyImpl
     {
         private static EntityIdentifier _NullIdentifier = new EntityIdentifier();
         #region Delegates for Entities
-        private delegate void OnNbStateChangesBackDelegate([MarshalAs(UnmanagedType.U4)] uint nbDevices);
+        private delegate void OnNbStateChangesBackDelegate([MarshalAs(UnmanagedType.U4)] uint nbStateChanges);
 
         // When it's a full artificial state list notification, deviceindex is -1
         // When it's a State list notification on a single address deviceindex is the 0 based index of the address next to "NbStateChanges notification
@@ -31,7 +31,7 @@ namespace BisClientProxyImpl
 
         public delegate void OnLocationDetailsReceivedInteropDelegate(LocationDetailsMessage locationDetailsMessage);
 
-        private delegate void OnNbDetectorsBackDelegate([MarshalAs(UnmanagedType.U4)] uint nbDevices);
+        private delegate void OnNbDetectorsBackDelegate([MarshalAs(UnmanagedType.U4)] uint nbDetectors);
 
         // Called once per device according to nbDetectors count returned by "NbDetectors"
         private delegate void OnDetectorBackDelegate([MarshalAs(UnmanagedType.I4)] int detectorindex
@@ -102,7 +102,7 @@ namespace BisClientProxyImpl
         #endregion
         #region Destroyed dynamically according to received notification
         private LineConditionChangeNotification[]
-            LineConditionChangeNotificationObject;
+            _LineConditionChangeNotifications;
         private OnLineConditionChangesDelegate _NotificationsHandler;
         #endregion
 
@@ -125,7 +125,7 @@ namespace BisClientProxyImpl
         private SortedList<string, SubscribedEntities> _ClientSubscribedEntitiesForOpcCurrentValues
             = new SortedList<string, SubscribedEntities>();
 
-        private IDictionary<string, DateTime> _SubscribedopcCurrentValuesAddresses
+        private IDictionary<string, DateTime> _SubscribedOpcCurrentValuesAddresses
             = new Dictionary<string, DateTime>();
 
         private AsynchronObject<string> _OpcCurrentValueObject = new AsynchronObject<string>{Description="Opc Current Value Object"};
@@ -277,7 +277,7 @@ namespace BisClientProxyImpl
         /// </param>
         private void OnNbStateChanges(uint nbStateChanges)
         {
-            LineConditionChangeNotificationObject = new LineConditionChangeNotification[nbStateChanges];
+            _LineConditionChangeNotifications = new LineConditionChangeNotification[nbStateChanges];
         }
         
         private void OnStateChange(int deviceindex
@@ -294,13 +294,13 @@ namespace BisClientProxyImpl
                     // If the received event came from the BisServer, the entries in the buffer have to be 
                     // transmitted to the ESM
                     // Note that for the ESMBTP Module, the InfoCode is not used
-                    _NotificationsHandler(LineConditionChangeNotificationObject, 0);
+                    _NotificationsHandler(_LineConditionChangeNotifications, 0);
                 }
             }
             else
             {
                 // Call Back from the machine
-                LineConditionChangeNotificationObject[deviceindex] = new LineConditionChangeNotification
+                _LineConditionChangeNotifications[deviceindex] = new LineConditionChangeNotification
                     {
                         Device = device,
                         Group = group,
@@ -310,12 +310,12 @@ namespace BisClientProxyImpl
                         OpcCurrentValue = opcCurrentValue
                     };
 
-                var key = new EntityIdentifier(LineConditionChangeNotificationObject[deviceindex]);
+                var key = new EntityIdentifier(_LineConditionChangeNotifications[deviceindex]);
                 
                 // Try to add a qualified name to the notification object
                 if (_SubscribedDetectors.ContainsKey(key))
                 {
-                    LineConditionChangeNotificationObject[deviceindex].QualifiedName = _SubscribedDetectors[key];
+                    _LineConditionChangeNotifications[deviceindex].QualifiedName = _SubscribedDetectors[key];
                 }
             }
 
@@ -670,15 +670,15 @@ namespace BisClientProxyImpl
         /// </returns>
         public SubscribeResult  SubscribeOpcCurrentValues(string loggedOnUserSessionId, string address)
         {
-            lock (_SubscribedopcCurrentValuesAddresses)
+            lock (_SubscribedOpcCurrentValuesAddresses)
             {
-                if (!_SubscribedopcCurrentValuesAddresses.ContainsKey(address))
+                if (!_SubscribedOpcCurrentValuesAddresses.ContainsKey(address))
                 {
-                    _SubscribedopcCurrentValuesAddresses.Add(address, DateTime.Now);
+                    _SubscribedOpcCurrentValuesAddresses.Add(address, DateTime.Now);
                 }
                 else
                 {
-                    _SubscribedopcCurrentValuesAddresses[address] = DateTime.Now;
+                    _SubscribedOpcCurrentValuesAddresses[address] = DateTime.Now;
                 }
             }
 
@@ -786,11 +786,11 @@ namespace BisClientProxyImpl
             } // end lock
 
             // Updates Last read date/time
-            lock (_SubscribedopcCurrentValuesAddresses)
+            lock (_SubscribedOpcCurrentValuesAddresses)
             {
-                if (_SubscribedopcCurrentValuesAddresses.ContainsKey(address))
+                if (_SubscribedOpcCurrentValuesAddresses.ContainsKey(address))
                 {
-                    _SubscribedopcCurrentValuesAddresses[address] = DateTime.Now;
+                    _SubscribedOpcCurrentValuesAddresses[address] = DateTime.Now;
                 }
             }
             return result;
@@ -837,9 +837,9 @@ namespace BisClientProxyImpl
             // _OpcCurrentValuesLock comes first, in the order ReadOpcCurrentValue takes both
             // locks, and it guards the session list that expiredUnsubscribe walks
             lock (_OpcCurrentValuesLock)
-            lock (_SubscribedopcCurrentValuesAddresses)
+            lock (_SubscribedOpcCurrentValuesAddresses)
             {
-                _SubscribedopcCurrentValuesAddresses
+                _SubscribedOpcCurrentValuesAddresses
                     .Where(x => (currentTime - x.Value) >
                         TimeSpan.FromMilliseconds
                                 (_OpcCurrentValuesExpiryDuration))
@@ -848,7 +848,7 @@ namespace BisClientProxyImpl
                     {
                         if (expiredUnsubscribe(x.Key))
                         {
-                            _SubscribedopcCurrentValuesAddresses.Remove(x.Key);
+                            _SubscribedOpcCurrentValuesAddresses.Remove(x.Key);
                         }
                     });
             }
@@ -906,7 +906,7 @@ namespace BisClientProxyImpl
         /// Extracts device group detector sensor ids out of each
         /// address in the input array
         /// </summary>
-        /// <param name="adresses">
+        /// <param name="addresses">
         /// Enumeration to extract groups, devices, detectors and sensors
         /// </param>
         /// <returns>
@@ -919,11 +919,11 @@ namespace BisClientProxyImpl
         /// <para>range(4) = address[1].Device</para>
         /// <para>...</para>
         /// </returns>
-        uint[] GetAddressIdsParts(Entity[] adresses)
+        uint[] GetAddressIdsParts(Entity[] addresses)
         {
-            var res = new uint[adresses.Length * 4];
+            var res = new uint[addresses.Length * 4];
             int i = 0;
-            foreach (var entity in adresses)
+            foreach (var entity in addresses)
             {
                 res[i++] = entity.EntityIdentifier.Device;
                 res[i++] = entity.EntityIdentifier.Group;
