@@ -27,7 +27,7 @@ namespace BisClientProxyImpl
     private object _ObjectLock = new object();
 
     private T _ReceivedObject;
-    public OnObjectDelegate OnSubDevicesHanlder;
+    public OnObjectDelegate OnObjectReceivedHandler;
     #endregion  // Members
 
     #region Properties
@@ -53,8 +53,8 @@ namespace BisClientProxyImpl
       RemoteComputer = "[unknown]";
       Description = "[unknown]";
 
-      // Invoking OnSubDevicesHanlder stores the object and releases a waiting thread.
-      OnSubDevicesHanlder += new OnObjectDelegate(OnObjectReceived);
+      // Invoking OnObjectReceivedHandler stores the object and releases a waiting thread.
+      OnObjectReceivedHandler += new OnObjectDelegate(OnObjectReceived);
 
       // using the default timeout from the external API - calculate with the network routing time + processing time on the BIS for server diagnosis report             
       TimeOut = 5000;
@@ -127,9 +127,9 @@ namespace BisClientProxyImpl
     }
 
     /// <summary>
-    /// The OnSubDevicesHanlder will call back this delegate to make the callback.
+    /// The OnObjectReceivedHandler will call back this delegate to make the callback.
     /// </summary>
-    /// <param name="devices"></param>
-    public delegate void OnObjectDelegate(T devices);
+    /// <param name="obj"></param>
+    public delegate void OnObjectDelegate(T obj);
   }
 }

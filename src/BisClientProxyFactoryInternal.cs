@@ -52,10 +52,10 @@ namespace BisClientProxyImpl
         {
             lock (_ClientIdLock)
             {
-                long hashKey = (client as BisClientProxy).GetClientInstance();
-                if (_ClientInstances.ContainsKey(hashKey))
+                long clientInstance = (client as BisClientProxy).GetClientInstance();
+                if (_ClientInstances.ContainsKey(clientInstance))
                 {
-                    _ClientInstances.Remove(hashKey);
+                    _ClientInstances.Remove(clientInstance);
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace BisClientProxyImpl
     /// </summary>
     public class CallBackDelegate : IDisposable
     {
-        private APICallbackDelegate _ApiCallbackFuntion;
+        private APICallbackDelegate _ApiCallbackFunction;
         private GCHandle _CallBackHandle;
         private IntPtr _CallBack;
 
@@ -31,12 +31,12 @@ namespace BisClientProxyImpl
         /// For callback functions that require API Cleanup
         /// </summary>
         /// <param name="d"></param>
-        /// <param name="apiCallbackFuntion"></param>
-        public CallBackDelegate(Delegate d, APICallbackDelegate apiCallbackFuntion ) :this(d)
+        /// <param name="apiCallbackFunction"></param>
+        public CallBackDelegate(Delegate d, APICallbackDelegate apiCallbackFunction ) :this(d)
         {
-            _ApiCallbackFuntion = apiCallbackFuntion;
+            _ApiCallbackFunction = apiCallbackFunction;
             // Registers the pointer with the API as soon as the object is built.
-            _ApiCallbackFuntion(_CallBack);
+            _ApiCallbackFunction(_CallBack);
         }
 
         public IntPtr CallBack
@@ -72,11 +72,11 @@ namespace BisClientProxyImpl
         /// </summary>
         public void Dispose()
         {
-            if( _ApiCallbackFuntion != null)
+            if( _ApiCallbackFunction != null)
             {
                 // Unregistered before the handle is freed, so the API is not left holding a
                 // pointer to a delegate that may be collected.
-                _ApiCallbackFuntion(IntPtr.Zero);//Indicate api to not use callback
+                _ApiCallbackFunction(IntPtr.Zero);//Indicate api to not use callback
             }
             Dispose(true);
             GC.SuppressFinalize(this);
