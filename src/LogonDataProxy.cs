@@ -64,7 +64,6 @@ namespace BisClientProxyImpl
                     PermissionName = permissionName,
                     PermissionId = permissionId
                 });                                                                 
-                _LogonDataObject.GetObject();
                 // With zero divisions no OnDivision call will follow, so readiness must be
                 // signalled here or the reader waits for nothing.
                 if (nbDivisions == 0)
