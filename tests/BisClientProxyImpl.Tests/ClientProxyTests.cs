@@ -17,7 +17,7 @@ using Xunit;
 namespace BisClientProxyImpl.Tests
 {
     /// <summary>
-    /// Jobs of the client proxy, run on the stand-in of the native client and its server.
+    /// Calls of the client proxy, run on the stand-in of the native client and its server.
     /// </summary>
     public class ClientProxyTests
     {

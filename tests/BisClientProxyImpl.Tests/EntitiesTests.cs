@@ -14,7 +14,7 @@ using Xunit;
 namespace BisClientProxyImpl.Tests
 {
     /// <summary>
-    /// Entity jobs of the client proxy, run on the stand-in of the native client and its server.
+    /// Entity calls of the client proxy, run on the stand-in of the native client and its server.
     /// </summary>
     public class EntitiesTests
     {
