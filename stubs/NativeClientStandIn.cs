@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using BisClientProxyInterfaces;
+using BisClientProxyInterfaces.Authentication;
 using BisClientProxyInterfaces.LogonData;
 using Ixdalin.BIS.SystemInterfaceDataObjects;
 
@@ -249,7 +250,7 @@ namespace BisClientProxyImpl.Stubs
                 Sessions[ipcClients] = session;
                 _SessionStrings[ipcClients] = Marshal.StringToHGlobalUni(session);
                 _LoggedOnUsers[ipcClients] = username;
-                return 0;
+                return (uint)ELogonResult.RESULT_SUCCESS;
             }
         }
 
@@ -257,7 +258,7 @@ namespace BisClientProxyImpl.Stubs
         {
             lock (_Lock)
             {
-                return IsPassword(username, password) ? 0 : LogonRefused;
+                return IsPassword(username, password) ? (uint)ELogonResult.RESULT_SUCCESS : LogonRefused;
             }
         }
 
@@ -270,7 +271,7 @@ namespace BisClientProxyImpl.Stubs
                     return LogonRefused;
                 }
                 Users[username] = newPassword;
-                return 0;
+                return (uint)ELogonResult.RESULT_SUCCESS;
             }
         }
 
