@@ -15,7 +15,7 @@ namespace BisClientProxyImpl
     /// </summary>
     public class BisClientInterops : IBisClientInterops, IAlarmMessageProcessingInterops
     {
-        #region Internal AlarmMessage interfact
+        #region Internal AlarmMessage interface
 
         /// <summary>
         /// This class is the only place that declares the P/Invoke entry points. Its virtual API

@@ -97,7 +97,7 @@ namespace BisClientProxyImpl
         private CallBackDelegate _OnAddressIdptr;
         #endregion
 
-        #region CallBack pointers to destroy
+        #region Interops
         private IBisClientInterops _Interops;
         #endregion
         #region Destroyed dynamically according to received notification
